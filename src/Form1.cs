@@ -475,6 +475,19 @@ namespace easyRadioCompanion
             tx.Transmit(textBox12.Text);
         }
 
+        //Receive data via serial port until the terminal is left
+        private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
+        {
+            while (!backgroundWorker1.CancellationPending)
+            {
+                if (serialPort1.IsOpen && serialPort1.BytesToRead > 0)
+                {
+                    backgroundWorker1.ReportProgress(0, serialPort1.ReadExisting());
+                }
+                System.Threading.Thread.Sleep(50);
+            }
+        }
+
         private void backgroundWorker1_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             richTextBox3.AppendText(e.UserState.ToString());
@@ -1230,6 +1243,47 @@ namespace easyRadioCompanion
         private void richTextBox3_TextChanged(object sender, EventArgs e)
         {
 
+        }
+
+        private void button23_Click(object sender, EventArgs e)
+        {
+            button23.Enabled = false;
+            backgroundWorker2.RunWorkerAsync(textBox35.Text);
+        }
+
+        //Send the firmware to the module one hex record at a time
+        private void backgroundWorker2_DoWork(object sender, DoWorkEventArgs e)
+        {
+            byte[] fileBytes;
+            string[] records;
+            int headerLength = 0;
+
+            fileBytes = File.ReadAllBytes((string)e.Argument);
+
+            if (encryptedFile == true)
+            {
+                headerLength = 6; //model, version, power timeout and power save
+
+                for (int i = headerLength; i < fileBytes.Length; i++)
+                {
+                    fileBytes[i] = (byte)hexEncryption((sbyte)fileBytes[i], i - headerLength, true);
+                }
+            }
+
+            records = System.Text.Encoding.ASCII.GetString(fileBytes, headerLength, fileBytes.Length - headerLength).Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+
+            backgroundWorker2.ReportProgress(4, "Firmware Update Started");
+
+            for (int i = 0; i < records.Length; i++)
+            {
+                serialPort1.Write(records[i] + "\r\n");
+                while (serialPort1.BytesToWrite != 0) ;
+
+                backgroundWorker2.ReportProgress(0, records[i] + "\n");
+                backgroundWorker2.ReportProgress(2, (i + 1) * 100 / records.Length);
+            }
+
+            backgroundWorker2.ReportProgress(4, "Firmware Update Finished");
         }
 
         private void backgroundWorker2_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
