@@ -150,4 +150,60 @@ public class Form1Tests
             Assert.True(Get<ToolStripButton>(form, "toolStripButton2").Checked);
         }
     }
+
+    [Fact]
+    public void ModuleInformationShowsVersionSerialAndDate()
+    {
+        MySqlConnector.MySqlCommand command = new MySqlConnector.MySqlCommand("DELETE FROM module WHERE ModuleID = 10001; INSERT INTO module VALUES (10001, '2024-03-05')",
+            new MySqlConnector.MySqlConnection("Server=127.0.0.1;Port=3307;User ID=root;Password=<DB_PASSWORD>;Database=er_programmer"));
+        command.Connection.Open();
+        command.ExecuteNonQuery();
+        using (Form1 form = Start())
+        {
+            RichTextBox shown = Get<RichTextBox>(form, "richTextBox2");
+            Get<Button>(form, "button1").PerformClick();
+            Assert.Equal("Module Version:\tER400TRS-03 V1.0.0\nSerial Number:\t10001\nDate Manufactured:\tTuesday 5th March 2024\n", shown.Text);
+            Assert.Contains("ER_CMD#S?", Get<RichTextBox>(form, "richTextBox1").Text);
+
+            command.CommandText = "DELETE FROM module WHERE ModuleID = 10001";
+            command.ExecuteNonQuery();
+            Get<Button>(form, "button1").PerformClick();
+            Assert.EndsWith("Date Manufactured:\tUnknown", shown.Text);
+        }
+    }
+
+    [Fact]
+    public void TerminalSendsAndShowsTheEcho()
+    {
+        using (Form1 form = Start())
+        {
+            TabControl tabs = Get<TabControl>(form, "tabControl1");
+            tabs.SelectedTab = Get<TabPage>(form, "tabPage3");
+            Get<TextBox>(form, "textBox12").Text = "hello module";
+            Get<Button>(form, "button8").PerformClick();
+            Wait(() => Get<RichTextBox>(form, "richTextBox3").Text.Contains("hello module"));
+            Assert.Contains("hello module", Get<RichTextBox>(form, "richTextBox3").Text);
+
+            Get<CheckBox>(form, "checkBox3").Checked = true;
+            Assert.True(Get<Timer>(form, "timer1").Enabled);
+            tabs.SelectedTab = Get<TabPage>(form, "tabPage1");
+            Assert.False(Get<Timer>(form, "timer1").Enabled);
+        }
+    }
+
+    [Fact]
+    public void TestSendsReachTheModule()
+    {
+        using (Form1 form = Start())
+        {
+            long start = new FileInfo("/tmp/er_capture").Length;
+            Get<TabControl>(form, "tabControl1").SelectedTab = Get<TabPage>(form, "tabPage3");
+            Get<Button>(form, "button32").PerformClick();
+            Get<Button>(form, "button43").PerformClick();
+            Wait(() => File.ReadAllText("/tmp/er_capture").Contains(" 999\r\n"));
+            string sent = File.ReadAllText("/tmp/er_capture").Substring((int)start);
+            Assert.StartsWith("abcdefghijklmnopqrstuvwxyz123456789#0123456789<Enter Your Text Here the Click Send> 0\r\n", sent);
+            Assert.Equal(1000, sent.Split('\n').Length - 1);
+        }
+    }
 }
