@@ -188,6 +188,8 @@ public class Form1Tests
             Assert.True(Get<Timer>(form, "timer1").Enabled);
             tabs.SelectedTab = Get<TabPage>(form, "tabPage1");
             Assert.False(Get<Timer>(form, "timer1").Enabled);
+            Wait(() => !Get<System.ComponentModel.BackgroundWorker>(form, "backgroundWorker1").IsBusy);
+            Assert.False(Get<System.ComponentModel.BackgroundWorker>(form, "backgroundWorker1").IsBusy);
         }
     }
 
@@ -200,10 +202,89 @@ public class Form1Tests
             Get<TabControl>(form, "tabControl1").SelectedTab = Get<TabPage>(form, "tabPage3");
             Get<Button>(form, "button32").PerformClick();
             Get<Button>(form, "button43").PerformClick();
-            Wait(() => File.ReadAllText("/tmp/er_capture").Contains(" 999\r\n"));
-            string sent = File.ReadAllText("/tmp/er_capture").Substring((int)start);
-            Assert.StartsWith("abcdefghijklmnopqrstuvwxyz123456789#0123456789<Enter Your Text Here the Click Send> 0\r\n", sent);
-            Assert.Equal(1000, sent.Split('\n').Length - 1);
+            Func<string> sent = () => File.ReadAllText("/tmp/er_capture").Substring((int)start);
+            Wait(() => sent().EndsWith(" 999\r\n"));
+            Assert.StartsWith("abcdefghijklmnopqrstuvwxyz123456789#0123456789<Enter Your Text Here the Click Send> 0\r\n", sent());
+            Assert.Equal(1000, sent().Split('\n').Length - 1);
+        }
+    }
+
+    //types the file's path into the next file dialog (Mono's own form) and opens it
+    static void Choose(string file)
+    {
+        WhenShown(f => f.Controls.OfType<ComboBox>().Any() && !(f is rs232_setup), dialog =>
+        {
+            Button open = (Button)dialog.AcceptButton;
+            dialog.Controls.OfType<ComboBox>().First(c => c.Top == open.Top).Text = file; //the file name box, beside Open
+            open.PerformClick();
+        });
+    }
+
+    [Fact]
+    public void FileViewShowsTheFile()
+    {
+        string file = Path.GetTempFileName();
+        File.WriteAllText(file, "first line\nsecond line\n");
+        using (Form1 form = Start())
+        {
+            Get<TabControl>(form, "tabControl1").SelectedTab = Get<TabPage>(form, "tabPage7");
+            Choose(file);
+            Get<Button>(form, "button19").PerformClick();
+            Assert.Equal("first line\nsecond line\n", Get<RichTextBox>(form, "richTextBox4").Text);
+        }
+    }
+
+    const string Hex = ":020000040000FA\n:0400000001020304F2\n:00000001FF\n";
+
+    //builds an ER900TRS-03 V1.2.3 .erf with power save from a hex file, as button33 does
+    static Form1 StartAndBuild(string hexFile)
+    {
+        File.WriteAllText(hexFile, Hex);
+        Form1 form = Start();
+        Get<TabControl>(form, "tabControl1").SelectedTab = Get<TabPage>(form, "tabPage5");
+        Get<TextBox>(form, "textBox35").Text = hexFile;
+        Get<ComboBox>(form, "comboBox33").SelectedIndex = 2;
+        for (int i = 1; i <= 3; i++)
+        {
+            Get<NumericUpDown>(form, "numericUpDown" + i).Value = i;
+        }
+        Get<CheckBox>(form, "checkBox7").Checked = true;
+        Get<Button>(form, "button33").PerformClick();
+        return form;
+    }
+
+    [Fact]
+    public void BuildWritesHeaderAndEncryptedHex()
+    {
+        string hexFile = Path.GetTempFileName() + ".hex";
+        StartAndBuild(hexFile).Dispose();
+        byte[] erf = File.ReadAllBytes(Path.ChangeExtension(hexFile, "erf"));
+        Assert.Equal(new byte[] { 2, 1, 2, 3, 11, 1 }, erf.Take(6));
+        Assert.Equal(Hex, new string(erf.Skip(6).Select((b, i) => (char)(b ^ (i & 0x7F))).ToArray()));
+    }
+
+    [Fact]
+    public void LoadAndUpdateSendsTheDecryptedHex()
+    {
+        string hexFile = Path.GetTempFileName() + ".hex";
+        using (Form1 form = StartAndBuild(hexFile))
+        {
+            Button update = Get<Button>(form, "button23");
+            Choose(Path.ChangeExtension(hexFile, "erf"));
+            Get<Button>(form, "button35").PerformClick();
+            Assert.Equal("Firmware file: ER900TRS-03 V1.2.3", Get<Label>(form, "label60").Text);
+            Assert.True(update.Enabled);
+
+            long start = new FileInfo("/tmp/er_capture").Length;
+            update.PerformClick();
+            Wait(() => update.Enabled);
+            Assert.Equal(Hex.Replace("\n", "\r\n"), File.ReadAllText("/tmp/er_capture").Substring((int)start));
+            Assert.Equal(100, Get<ProgressBar>(form, "progressBar1").Value);
+
+            File.WriteAllBytes(hexFile, new byte[] { 4, 1, 2, 3, 11, 0 });
+            Choose(hexFile);
+            Get<Button>(form, "button35").PerformClick();
+            Assert.Equal("Bad Firmware File", Get<Label>(form, "label60").Text);
         }
     }
 }
