@@ -1191,6 +1191,8 @@ namespace easyRadioCompanion
 
                     default: //ERROR
                         label60.Text = "Bad Firmware File";
+                        button23.Enabled = false;
+                        fs_erf.Close();
                         return;
 
 

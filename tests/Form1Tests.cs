@@ -285,6 +285,7 @@ public class Form1Tests
             Choose(hexFile);
             Get<Button>(form, "button35").PerformClick();
             Assert.Equal("Bad Firmware File", Get<Label>(form, "label60").Text);
+            Assert.False(update.Enabled);
         }
     }
 }
