@@ -424,6 +424,8 @@ namespace easyRadioCompanion
                 {
                     ExceptionError = ex;
                     MessageBox.Show(ExceptionError.Message);
+                    toolStripStatusLabel3.Text = "";
+                    return;
                 }
 
 
