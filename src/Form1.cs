@@ -327,6 +327,7 @@ namespace easyRadioCompanion
 
 
             }
+            calibKeyC.Close();
 
 
 
@@ -367,6 +368,7 @@ namespace easyRadioCompanion
                 deviceString = "";
                 return;
             }
+            calibKeyC.Close();
 
 
             deviceKeyString = deviceString.Split(':');
@@ -613,14 +615,17 @@ namespace easyRadioCompanion
                         richTextBox4.AppendText("\n");
                     }
                     while (!reader.EndOfStream);
-
-
-                    reader.Close();
                 }
 
                 catch (Exception err)
                 {
 
+                }
+                finally
+                {
+                    reader.Close();
+                    Marshal.FreeHGlobal((IntPtr)ptBlock);
+                    Marshal.FreeHGlobal((IntPtr)footer);
                 }
 
 
@@ -1074,6 +1079,7 @@ namespace easyRadioCompanion
                 {
                     fs_erf.WriteByte((byte)hexEncryption(*(tempchars + i), i, encrypt));
                 }
+                Marshal.FreeHGlobal((IntPtr)tempchars);
 
 
 
@@ -1135,6 +1141,7 @@ namespace easyRadioCompanion
             {
                 fs_out.WriteByte((byte)hexEncryption(*(tempchars + i), i, decrypt));
             }
+            Marshal.FreeHGlobal((IntPtr)tempchars);
 
             fs_out.Close();
 
