@@ -11,7 +11,7 @@ namespace easyRadioCompanion
             InitializeComponent();
         }
 
-        private void vb()
+        private void DisposeComponents()
         {
             if (components != null)
             {

@@ -1354,13 +1354,13 @@ namespace easyRadioCompanion
 
         }
 
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected override void Dispose(bool disposing)
         {
             if (disposing)
             {
                 try
                 {
-                    vb();
+                    DisposeComponents();
                 }
                 finally
                 {
