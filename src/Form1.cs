@@ -264,19 +264,19 @@ namespace easyRadioCompanion
         {
             string deviceStringTemp;
             string[] deviceKeyString;
-            Microsoft.Win32.RegistryKey calibKeyC = null;
+            Microsoft.Win32.RegistryKey settingsKey = null;
 
             deviceStringTemp = null;
             deviceKeyString = null;
 
-            calibKeyC = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\RENVOVIA\\er_companion\\Settings");
+            settingsKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\RENVOVIA\\er_companion\\Settings");
 
             for (int i = 0; i < 4; i++)
             {
                 //Retrieve device string from registry
                 try
                 {
-                    deviceStringTemp = Convert.ToString(calibKeyC.GetValue("device" + Convert.ToString(i + 1)));
+                    deviceStringTemp = Convert.ToString(settingsKey.GetValue("device" + Convert.ToString(i + 1)));
                 }
                 catch (Exception err)
                 {
@@ -327,7 +327,7 @@ namespace easyRadioCompanion
 
 
             }
-            calibKeyC.Close();
+            settingsKey.Close();
 
 
 
@@ -348,19 +348,19 @@ namespace easyRadioCompanion
 
             System.Exception ExceptionError;
             String statusStringString;
-            Microsoft.Win32.RegistryKey calibKeyC = null;
+            Microsoft.Win32.RegistryKey settingsKey = null;
 
             deviceString = null;
             deviceKeyString = null;
 
             ExceptionError = null;
             statusStringString = null;
-            calibKeyC = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\RENVOVIA\\er_companion\\Settings", true);
+            settingsKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\RENVOVIA\\er_companion\\Settings", true);
 
             //retrieve device string from registry
             try
             {
-                deviceString = Convert.ToString(calibKeyC.GetValue(device));
+                deviceString = Convert.ToString(settingsKey.GetValue(device));
             }
             catch (Exception err)
             {
@@ -368,7 +368,7 @@ namespace easyRadioCompanion
                 deviceString = "";
                 return;
             }
-            calibKeyC.Close();
+            settingsKey.Close();
 
 
             deviceKeyString = deviceString.Split(':');

@@ -6,13 +6,13 @@ namespace easyRadioCompanion
 
     public partial class rs232_setup : Form
     {
-        Microsoft.Win32.RegistryKey calibKeyC = null;
+        Microsoft.Win32.RegistryKey settingsKey = null;
 
         public rs232_setup()
         {
             InitializeComponent();
 
-            calibKeyC = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\RENVOVIA\\er_companion\\Settings");
+            settingsKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\RENVOVIA\\er_companion\\Settings");
             comboBox2.Items.AddRange(SerialPort.GetPortNames());
             comboBox1.SelectedIndex = 0;
         }
@@ -22,7 +22,7 @@ namespace easyRadioCompanion
         {
             string[] deviceKeyString;
 
-            deviceKeyString = Convert.ToString(calibKeyC.GetValue("device" + comboBox1.Text)).Split(':');
+            deviceKeyString = Convert.ToString(settingsKey.GetValue("device" + comboBox1.Text)).Split(':');
 
             if (deviceKeyString.Length == 5)
             {
@@ -45,7 +45,7 @@ namespace easyRadioCompanion
         //save as Port:BAUD:DataBits:StopBits:Handshaking
         private void button1_Click(object sender, EventArgs e)
         {
-            calibKeyC.SetValue("device" + comboBox1.Text, comboBox2.Text + ":" + comboBox3.Text + ":" + comboBox4.Text + ":" + comboBox5.Text + ":" + comboBox6.Text);
+            settingsKey.SetValue("device" + comboBox1.Text, comboBox2.Text + ":" + comboBox3.Text + ":" + comboBox4.Text + ":" + comboBox5.Text + ":" + comboBox6.Text);
             Close();
         }
 
