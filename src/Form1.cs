@@ -346,15 +346,11 @@ namespace easyRadioCompanion
 
             string deviceString;
 
-            System.Exception ExceptionError;
-            String statusStringString;
             Microsoft.Win32.RegistryKey settingsKey = null;
 
             deviceString = null;
             deviceKeyString = null;
 
-            ExceptionError = null;
-            statusStringString = null;
             settingsKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\RENVOVIA\\er_companion\\Settings", true);
 
             //retrieve device string from registry
@@ -424,16 +420,14 @@ namespace easyRadioCompanion
                 }
                 catch (Exception ex)
                 {
-                    ExceptionError = ex;
-                    MessageBox.Show(ExceptionError.Message);
+                    MessageBox.Show(ex.Message);
                     toolStripStatusLabel3.Text = "";
                     return;
                 }
 
 
                 //Update the status bar in the main window
-                statusStringString = "Connected to:  " + device + "    (" + deviceKeyString[0] + " " + deviceKeyString[1] + " " + deviceKeyString[2] + "N" + deviceKeyString[3] + ")";
-                toolStripStatusLabel3.Text = statusStringString;
+                toolStripStatusLabel3.Text = "Connected to:  " + device + "    (" + deviceKeyString[0] + " " + deviceKeyString[1] + " " + deviceKeyString[2] + "N" + deviceKeyString[3] + ")";
 
 
             }
@@ -512,12 +506,7 @@ namespace easyRadioCompanion
             er_module.er_module tx = null;
             my_SQL.my_SQL mysqltx = null;
 
-            string query = null;
-            string value = null;
-
-            System.Exception ex = null;
-            Color exitcolor = Color.White;
-            richTextBox2.BackColor = exitcolor;
+            richTextBox2.BackColor = Color.White;
             tx = new er_module.er_module();
             tx.Port = serialPort1;
             tx.WriteToBox(richTextBox1);
@@ -546,8 +535,7 @@ namespace easyRadioCompanion
             }
             catch (Exception err)
             {
-                ex = err;
-                MessageBox.Show(ex.Message);
+                MessageBox.Show(err.Message);
             }
 
         }
@@ -603,10 +591,6 @@ namespace easyRadioCompanion
 
                 try
                 {
-                    UInt32 index = 0;
-
-                    int count = 0;
-
                     do
                     {
                         sData = reader.ReadLine();
@@ -836,7 +820,6 @@ namespace easyRadioCompanion
                     break;
 
                 case 1:
-                    int charpos = richTextBox7.Lines.Length;
                     try
                     {
                         richTextBox7.AppendText(e.UserState.ToString());
@@ -862,8 +845,7 @@ namespace easyRadioCompanion
                         progressBar1.Value = tempValue;
                     }
 
-                    int tempvar = tempValue;
-                    label59.Text = ("Firmware Update " + tempvar.ToString() + "% Completed");
+                    label59.Text = ("Firmware Update " + tempValue.ToString() + "% Completed");
                     break;
                 case 3:
                     break;
@@ -950,20 +932,14 @@ namespace easyRadioCompanion
         private void button32_Click(object sender, EventArgs e)
         {
             String test;
-            String temp2;
-            test = null;
-            temp2 = null;
-            er_module.er_module tx = new er_module.er_module();
             test = "abcdefghijklmnopqrstuvwxyz123456789#";
 
 
             for (int i = 0; i < test.Length; i++)
             {
-                temp2 = test.Substring(i, 1);
-
                 System.Threading.Thread.Sleep(20);
 
-                serialPort1.Write(temp2);
+                serialPort1.Write(test.Substring(i, 1));
 
             }
             test = "0123456789";
@@ -973,15 +949,7 @@ namespace easyRadioCompanion
 
         private sbyte hexEncryption(sbyte byte1, int number, bool enc)
         {
-            sbyte retval;
-
-
-
-
-
-            retval = (sbyte)((byte1) ^ (number & 0x7F));
-
-            return retval;
+            return (sbyte)(byte1 ^ (number & 0x7F));
         }
 
 
@@ -1001,14 +969,7 @@ namespace easyRadioCompanion
             temp = null;
             fs_erf = null;
             tempchars = null;
-            char[] seperator;
-
-            int NoOfWords;
             int counter;
-
-            decimal dSpacing;
-            decimal dpower;
-            decimal dFreq;
 
             bool encrypt = true;
 
@@ -1027,16 +988,11 @@ namespace easyRadioCompanion
                 }
                 fs_flash.Close();
 
-                seperator = new char[1];
-                seperator[0] = '.';
+                words = textBox35.Text.Split('.');
 
-                words = textBox35.Text.Split(seperator);
-
-
-                NoOfWords = words.Length;
                 counter = 0;
 
-                while (counter < (NoOfWords - 1))
+                while (counter < (words.Length - 1))
                 {
                     temp += words[counter] + ".";
                     counter++;
@@ -1047,17 +1003,11 @@ namespace easyRadioCompanion
                 //Write Model type tag
                 fs_erf.WriteByte((byte)(comboBox33.SelectedIndex));
 
-                dpower = numericUpDown1.Value;
+                fs_erf.WriteByte((byte)numericUpDown1.Value);
 
-                fs_erf.WriteByte((byte)(dpower));
+                fs_erf.WriteByte((byte)numericUpDown2.Value);
 
-                dSpacing = numericUpDown2.Value;
-
-                fs_erf.WriteByte((byte)(dSpacing));
-
-                dFreq = numericUpDown3.Value;
-
-                fs_erf.WriteByte((byte)(dFreq));
+                fs_erf.WriteByte((byte)numericUpDown3.Value);
 
                 fs_erf.WriteByte((byte)11); //Powersave time out
 
