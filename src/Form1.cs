@@ -981,7 +981,7 @@ namespace easyRadioCompanion
 
                 tempchars = (sbyte*)Module1.@new((uint)length);
 
-                for (i = 0; i < (int)fs_flash.Length; i++)
+                for (i = 0; i < fs_flash.Length; i++)
                 {
                     *(tempchars + i) = (sbyte)fs_flash.ReadByte();
                     *(tempchars + (i + 1)) = (sbyte)'\0';
@@ -1009,15 +1009,15 @@ namespace easyRadioCompanion
 
                 fs_erf.WriteByte((byte)numericUpDown3.Value);
 
-                fs_erf.WriteByte((byte)11); //Powersave time out
+                fs_erf.WriteByte(11); //Powersave time out
 
                 if (checkBox7.Checked == true)
                 {
-                    fs_erf.WriteByte((byte)1);// enable powersave
+                    fs_erf.WriteByte(1);// enable powersave
                 }
                 else
                 {
-                    fs_erf.WriteByte((byte)0); //disable power save
+                    fs_erf.WriteByte(0); //disable power save
                 }
 
 
@@ -1075,7 +1075,7 @@ namespace easyRadioCompanion
             tempchars = (sbyte*)Module1.@new((uint)length);
 
 
-            for (i = 0; i < (int)fs_erf.Length; i++)
+            for (i = 0; i < fs_erf.Length; i++)
             {
                 *(tempchars + i) = (sbyte)fs_erf.ReadByte();
                 *(tempchars + (i + 1)) = (sbyte)'\0';
