@@ -557,8 +557,6 @@ namespace easyRadioCompanion
             StreamReader reader = null;
             Stream fs = null;
 
-            reader = null;
-
             string sData = null;
 
             byte* footer = null;
@@ -1056,8 +1054,6 @@ namespace easyRadioCompanion
 
 
 
-            fs_erf = null;
-            fs_out = null;
             tempchars = null;
 
             bool decrypt = true;
